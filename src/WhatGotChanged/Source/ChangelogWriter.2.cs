@@ -6,7 +6,7 @@ using System.Text;
 
 namespace WhatGotChanged.Source
 {
-    public static class ChangelogWriter
+    public static partial class ChangelogWriter
     {
         /// <summary>
         /// Writes a markdown changelog to the specified file path.
@@ -144,9 +144,9 @@ namespace WhatGotChanged.Source
                         }
                         else
                         {
-                            // Added members show their new body and removed ones their old body.
-                            // An empty body prints no code block.
-                            string body = change.Kind == SourceDiffer.ChangeKind.Added ? change.NewBody : change.OldBody;
+                            // SourceDiffer keeps the text of added and removed methods alike in
+                            // NewBody. An empty body prints no code block.
+                            string body = change.NewBody;
                             if (!string.IsNullOrEmpty(body))
                             {
                                 sb.AppendLine("```csharp");
@@ -238,13 +238,6 @@ namespace WhatGotChanged.Source
             int count = group.Count(c => c.Type == type && c.Kind == kind);
             if (count > 0)
                 parts.Add($"{count} {label}");
-        }
-
-        public enum DetailLevel
-        {
-            Simple = 0,
-            Detailed = 1,
-            Full = 2
         }
     }
 }

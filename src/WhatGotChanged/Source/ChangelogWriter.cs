@@ -11,7 +11,7 @@ namespace WhatGotChanged.Source
     
     using static WhatGotChanged.Source.SourceDiffer;
     
-    public static class ChangelogWriter
+    public static partial class ChangelogWriter
     {
         public enum DetailLevel
         {
@@ -22,7 +22,7 @@ namespace WhatGotChanged.Source
 
         // -------------------- FORMATTED OUTPUT --------------------
 
-        public static void WriteChangelog(string outputFile, string modName,
+        public static void WriteTableChangelog(string outputFile, string modName,
             string oldVersion, string newVersion, string installedVersion, bool isUpdate,
             DiffResult diff, DetailLevel detailLevel = DetailLevel.Simple)
         {
@@ -51,13 +51,13 @@ namespace WhatGotChanged.Source
                 switch (detailLevel)
                 {
                     case DetailLevel.Simple:
-                        WriteSimple(sb, diff);
+                        WriteTableSimple(sb, diff);
                         break;
                     case DetailLevel.Detailed:
-                        WriteDetailed(sb, diff);
+                        WriteTableDetailed(sb, diff);
                         break;
                     case DetailLevel.Full:
-                        WriteFull(sb, diff);
+                        WriteTableFull(sb, diff);
                         break;
                 }
             }
@@ -70,7 +70,7 @@ namespace WhatGotChanged.Source
         /// <summary>
         /// Counts only method changes per class; field and property changes are not counted here.
         /// </summary>
-        private static void WriteSimple(StringBuilder sb, DiffResult diff)
+        private static void WriteTableSimple(StringBuilder sb, DiffResult diff)
         {
             var grouped = new Dictionary<string, int>();
 
@@ -120,7 +120,7 @@ namespace WhatGotChanged.Source
             }
         }
 
-        private static void WriteDetailed(StringBuilder sb, DiffResult diff)
+        private static void WriteTableDetailed(StringBuilder sb, DiffResult diff)
         {
             // Class-level changes are grouped under the full class name, and member changes under
             // the short name.
@@ -156,7 +156,7 @@ namespace WhatGotChanged.Source
             }
         }
 
-        private static void WriteFull(StringBuilder sb, DiffResult diff)
+        private static void WriteTableFull(StringBuilder sb, DiffResult diff)
         {
             var grouped = diff.Changes.GroupBy(c => c.ClassName);
 

@@ -36,8 +36,12 @@ namespace WhatGotChanged.Source
         /// The package list is scoped to one game community. Only packages listed there can ever be
         /// scanned.
         /// </summary>
-        private const string PackageListUrl = "https://thunderstore.io/c/valheim/api/v1/package/";
-        private const string DecompilationUrl = "https://thunderstore.io/api/cyberstorm/package/{0}/{1}/v/{2}/source/";
+        private static string PackageListUrl => BaseUrl + "/c/valheim/api/v1/package/";
+        private static string DecompilationUrl => BaseUrl + "/api/cyberstorm/package/{0}/{1}/v/{2}/source/";
+        /// <summary>
+        /// The THUNDERSTORE_URL environment variable when it is set, read on each request.
+        /// </summary>
+        private static string BaseUrl => Environment.GetEnvironmentVariable("THUNDERSTORE_URL") ?? "https://thunderstore.io";
         private const string UserAgent = "WhatGotChanged/1.0";
         /// <summary>
         /// This timeout is in milliseconds and applies to each request on its own.

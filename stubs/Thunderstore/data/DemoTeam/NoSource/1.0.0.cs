@@ -1,0 +1,9 @@
+namespace NoSource
+{
+    public class NoSourcePlugin
+    {
+        public void Awake()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SoloMod
+{
+    public class SoloPlugin
+    {
+        public void Awake()
+        {
+        }
+    }
+}
