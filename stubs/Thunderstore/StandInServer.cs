@@ -29,6 +29,7 @@ namespace Thunderstore
         public static string Start(string dataDir, int port)
         {
             var address = "http://127.0.0.1:" + port;
+            var fullDataDir = Path.GetFullPath(dataDir);
             var listener = new HttpListener();
             listener.Prefixes.Add(address + "/");
             listener.Start();
@@ -39,7 +40,7 @@ namespace Thunderstore
                     var context = listener.GetContext();
                     using (var response = context.Response)
                     {
-                        var body = Answer(context.Request.Url.AbsolutePath.Trim('/'), Path.GetFullPath(dataDir), address);
+                        var body = Answer(context.Request.Url.AbsolutePath.Trim('/'), fullDataDir, address);
                         response.StatusCode = body == null ? 404 : 200;
                         var bytes = Encoding.UTF8.GetBytes(body ?? "Not found");
                         response.OutputStream.Write(bytes, 0, bytes.Length);
@@ -75,9 +76,8 @@ namespace Thunderstore
             }
 
             match = Regex.Match(path, "^files/([^/]+/[^/]+/[^/]+\\.cs)$");
-            if (match.Success && File.Exists(Path.Combine(dataDir, match.Groups[1].Value)))
-                return File.ReadAllText(Path.Combine(dataDir, match.Groups[1].Value));
-            return null;
+            var source = match.Success ? Path.Combine(dataDir, match.Groups[1].Value) : null;
+            return source != null && File.Exists(source) ? File.ReadAllText(source) : null;
         }
     }
 }
