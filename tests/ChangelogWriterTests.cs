@@ -34,6 +34,25 @@ namespace WhatGotChanged.Tests
         }
 
         [Fact]
+        public void TableChangelogNamesEachChangeByItsKind()
+        {
+            var diff = SourceDiffer.Diff(File.ReadAllText(TestGame.Data("DemoTeam/BetterChests/1.9.0.cs")),
+                File.ReadAllText(TestGame.Data("DemoTeam/BetterChests/1.10.0.cs")));
+            var file = Path.GetTempFileName();
+
+            ChangelogWriter.WriteTableChangelog(file, "BetterChests", "1.9.0", "1.10.0", "1.9.0", true, diff, ChangelogWriter.DetailLevel.Detailed);
+            var detailed = File.ReadAllText(file);
+            ChangelogWriter.WriteTableChangelog(file, "BetterChests", "1.9.0", "1.10.0", "1.9.0", true, diff, ChangelogWriter.DetailLevel.Full);
+            var full = File.ReadAllText(file);
+
+            Assert.Contains("- **modified method** `Resize(int)`", detailed);
+            Assert.Contains("- **new field** `int Columns`", detailed);
+            Assert.Contains("- **new property** `bool Enabled`", detailed);
+            Assert.Contains("**MODIFIED** `Resize(int)`", full);
+            Assert.Contains("**REMOVED** `OldSort()`", full);
+        }
+
+        [Fact]
         public void SaysWhenNothingChangedAndBannersOnlyAnUpdate()
         {
             var update = Write(new SourceDiffer.DiffResult(), "1.9.0", true, ChangelogWriter.DetailLevel.Full);

@@ -48,5 +48,19 @@ namespace WhatGotChanged.Tests
 
             Assert.Equal(new[] { "Added Method A H()", "Modified Method A F()" }, changes);
         }
+
+        [Fact]
+        public void ReadsBodilessMethodsConstructedFieldsAndNestedTypes()
+        {
+            var changes = Changes(
+                "namespace N {\n  public abstract class A {\n    public abstract void F();\n    public abstract void G();\n    private Helper helper = new Helper();\n    public class Inner {\n      public void F() { }\n    }\n    public void H() { }\n  }\n}",
+                "namespace N {\n  public abstract class A {\n    public abstract void F();\n    private Helper other = new Helper();\n    public class Inner {\n      public void F() { }\n      public void K() { }\n    }\n    public void H() { F(); }\n  }\n}");
+
+            Assert.Equal(new[]
+            {
+                "Added Field A Helper other", "Added Method Inner K()", "Modified Method A H()",
+                "Removed Field A Helper helper", "Removed Method A G()",
+            }, changes);
+        }
     }
 }

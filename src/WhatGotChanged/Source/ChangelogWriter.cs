@@ -136,19 +136,17 @@ namespace WhatGotChanged.Source
                     switch (c.Type)
                     {
                         case ChangeType.Method:
-                            // Modified methods also fall into the "removed method" label, because
-                            // only Added is checked.
-                            sb.AppendLine("- " + (c.Kind == ChangeKind.Added ? "**new method**" : "**removed method**") + " `" + c.MemberName + "`");
+                            sb.AppendLine("- " + (c.Kind == ChangeKind.Added ? "**new method**" : c.Kind == ChangeKind.Removed ? "**removed method**" : "**modified method**") + " `" + c.MemberName + "`");
                             break;
                         case ChangeType.Field:
                             var fieldType = c.Kind == ChangeKind.Added ? "new field" : "removed field";
                             // The field and property names are stored in MemberName, and NewBody
                             // is empty for these changes.
-                            sb.AppendLine("- **" + fieldType + "** `" + c.NewBody + "`");
+                            sb.AppendLine("- **" + fieldType + "** `" + c.MemberName + "`");
                             break;
                         case ChangeType.Property:
                             var prodType = c.Kind == ChangeKind.Added ? "new property" : "removed property";
-                            sb.AppendLine("- **" + prodType + "** `" + c.NewBody + "`");
+                            sb.AppendLine("- **" + prodType + "** `" + c.MemberName + "`");
                             break;
                     }
                 }
@@ -167,8 +165,7 @@ namespace WhatGotChanged.Source
 
                 foreach (Change c in group)
                 {
-                    // Anything that is not Added, including Modified, is labelled REMOVED.
-                    sb.AppendLine((c.Kind == ChangeKind.Added ? "**NEW** " : "**REMOVED** ") + "`" + c.MemberName + "`");
+                    sb.AppendLine((c.Kind == ChangeKind.Added ? "**NEW** " : c.Kind == ChangeKind.Removed ? "**REMOVED** " : "**MODIFIED** ") + "`" + c.MemberName + "`");
                     sb.AppendLine("```csharp");
 
                     // For Removed and Added kinds, the code we want is in NewBody (Removed parse result)

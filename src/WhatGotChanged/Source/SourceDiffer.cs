@@ -198,6 +198,7 @@ namespace WhatGotChanged.Source
             List<string> methodBuffer = new List<string>(); // accumulates lines for current block method
             string currentMethodSig = "";  // signature of method being accumulated
             bool pendingTypeDecl = false;
+            var outerClasses = new Stack<(ParsedClass Class, string FullName, int BraceDepth)>(); // classes a nested type sits in
 
             // The parser is line-based: each line updates brace depth, may open a type, may add a
             // member, and may close the current type, in that order.
@@ -226,9 +227,9 @@ namespace WhatGotChanged.Source
                     pendingTypeDecl = false;
                 }
 
-                // Check for class declaration only if we're not inside another class,
-                // OR if the previous class has already closed
-                if (currentClass == null || prevBraceDepth < classBraceDepth)
+                // Check for class declaration if we're not inside another class, if the previous
+                // class has already closed, or among a class's members (a nested type)
+                if (currentClass == null || prevBraceDepth < classBraceDepth || methodEndDepth < 0)
                 {
                     if (IsTypeDeclaration(trimmed, out var typeName))
                     {
@@ -237,17 +238,19 @@ namespace WhatGotChanged.Source
                             : currentNamespace + "." + typeName;
 
                         if (currentClass != null && prevBraceDepth >= classBraceDepth)
+                        {
                             qualifiedName = currentFullClass + "." + typeName;
+                            outerClasses.Push((currentClass, currentFullClass, classBraceDepth));
+                        }
 
                         currentFullClass = qualifiedName;
-                        currentClass = new ParsedClass();
+                        currentClass = result.TryGetValue(qualifiedName, out var earlierPart) ? earlierPart : new ParsedClass();
                         if (opens > 0)
                             classBraceDepth = prevBraceDepth + 1; // body on same line
                         else
                             pendingTypeDecl = true; // class body on next line
-                        // When a name repeats, as with partial classes, the first instance stays
-                        // in the result. Members parsed from later instances go to an object that
-                        // is never stored.
+                        // When a name repeats, as with partial classes, members parsed from later
+                        // instances join the first instance in the result.
                         if (!result.ContainsKey(qualifiedName))
                             result[qualifiedName] = currentClass;
                     }
@@ -291,8 +294,9 @@ namespace WhatGotChanged.Source
                             methodBuffer.Add(line);
 
                             // A line counts as a one-line method when it contains an expression
-                            // body or balanced braces, for example "void F() { }".
-                            if (trimmed.Contains("=>") || (opens > 0 && closes > 0 && opens == closes))
+                            // body or balanced braces, for example "void F() { }", or ends in a
+                            // semicolon with no body, for example "abstract void F();".
+                            if (trimmed.Contains("=>") || trimmed.EndsWith(";") || (opens > 0 && closes > 0 && opens == closes))
                             {
                                 // Single-line method — store directly
                                 currentClass.Methods[methodSig] = line;
@@ -315,11 +319,14 @@ namespace WhatGotChanged.Source
                     }
                 }
 
-                // Class ended if depth dropped below classBraceDepth
-                if (currentClass != null && braceDepth < classBraceDepth)
+                // Class ended if depth dropped below classBraceDepth; a nested type returns to its
+                // outer class
+                while (currentClass != null && braceDepth < classBraceDepth)
                 {
                     currentClass = null;
                     classBraceDepth = -1;
+                    if (outerClasses.Count > 0)
+                        (currentClass, currentFullClass, classBraceDepth) = outerClasses.Pop();
                 }
             }
 
@@ -334,10 +341,13 @@ namespace WhatGotChanged.Source
         /// <summary>Keywords that start a type declaration.</summary>
         private static readonly string[] TypeKeywords = { "class", "struct", "interface", "enum" };
 
+        /// <summary>Keywords that come before a parameter's type.</summary>
+        private static readonly HashSet<string> ParameterModifiers = new HashSet<string> { "ref", "out", "in", "params", "this" };
+
         /// <summary>Keywords that look like types but shouldn't be treated as return types.</summary>
         private static readonly HashSet<string> ReservedWords = new HashSet<string>
         {
-            "class", "struct", "interface", "enum", "namespace", "return", "using", "get", "set"
+            "class", "struct", "interface", "enum", "namespace", "return", "using", "get", "set", "new"
         };
 
         /// <summary>
@@ -405,12 +415,13 @@ namespace WhatGotChanged.Source
         private static string SimplifyParams(string parameters)
         {
             if (string.IsNullOrWhiteSpace(parameters)) return "";
-            // Keeps the first token of each parameter, so "int a, string b = 1" gives "int,
-            // string". Generic arguments that contain commas get split apart.
+            // Keeps the type of each parameter, with any ref, out, in, params or this before it, so
+            // "int a, ref string b" gives "int, ref string". Generic arguments that contain commas
+            // get split apart.
             return string.Join(", ", parameters.Split(',')
                 .Select(p => p.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
                 .Where(t => t.Length >= 1)
-                .Select(t => t[0]));
+                .Select(t => t.Length > 1 && ParameterModifiers.Contains(t[0]) ? t[0] + " " + t[1] : t[0]));
         }
 
         /// <summary>
@@ -420,9 +431,8 @@ namespace WhatGotChanged.Source
         private static bool IsFieldDeclaration(string line, out string signature)
         {
             signature = "";
-            // Lines with '(' are rejected, so a field whose initializer calls a method or
-            // constructor is never recorded.
-            if (line.Contains("(") || line.Contains("=>") || line.StartsWith("[") || line.StartsWith("//") ||
+            // Lines with '(' before any initializer are rejected, as those declare methods.
+            if (line.Split('=')[0].Contains("(") || line.Contains("=>") || line.StartsWith("[") || line.StartsWith("//") ||
                 line.Contains(" event ")) return false;
 
             // Any modifiers + type + name + initializer/semicolon
