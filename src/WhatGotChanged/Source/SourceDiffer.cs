@@ -244,15 +244,14 @@ namespace WhatGotChanged.Source
                         }
 
                         currentFullClass = qualifiedName;
-                        currentClass = result.TryGetValue(qualifiedName, out var earlierPart) ? earlierPart : new ParsedClass();
+                        // When a name repeats, as with partial classes, members parsed from later
+                        // instances join the first instance in the result.
+                        if (!result.TryGetValue(qualifiedName, out currentClass))
+                            result[qualifiedName] = currentClass = new ParsedClass();
                         if (opens > 0)
                             classBraceDepth = prevBraceDepth + 1; // body on same line
                         else
                             pendingTypeDecl = true; // class body on next line
-                        // When a name repeats, as with partial classes, members parsed from later
-                        // instances join the first instance in the result.
-                        if (!result.ContainsKey(qualifiedName))
-                            result[qualifiedName] = currentClass;
                     }
                 }
 
