@@ -14,6 +14,12 @@ namespace WhatGotChanged.Tests
             return File.ReadAllText(file);
         }
 
+        private static SourceDiffer.DiffResult BetterChestsDiff()
+        {
+            return SourceDiffer.Diff(File.ReadAllText(TestGame.Data("DemoTeam/BetterChests/1.9.0.cs")),
+                File.ReadAllText(TestGame.Data("DemoTeam/BetterChests/1.10.0.cs")));
+        }
+
         [Theory]
         [InlineData(ChangelogWriter.DetailLevel.Simple,
             "- **ChestPlugin**: 1 method(s) added, 1 method(s) changed, 1 method(s) removed, 1 field(s) added, 1 property(s) added")]
@@ -24,8 +30,7 @@ namespace WhatGotChanged.Tests
             "**- method: OldSort()**\n```csharp\n-         public void OldSort()")]
         public void WritesTheChangesAtEachDetailLevel(ChangelogWriter.DetailLevel level, params string[] expected)
         {
-            var diff = SourceDiffer.Diff(File.ReadAllText(TestGame.Data("DemoTeam/BetterChests/1.9.0.cs")),
-                File.ReadAllText(TestGame.Data("DemoTeam/BetterChests/1.10.0.cs")));
+            var diff = BetterChestsDiff();
 
             var changelog = Write(diff, "1.9.0", true, level).Replace("\r\n", "\n");
 
@@ -36,8 +41,7 @@ namespace WhatGotChanged.Tests
         [Fact]
         public void TableChangelogNamesEachChangeByItsKind()
         {
-            var diff = SourceDiffer.Diff(File.ReadAllText(TestGame.Data("DemoTeam/BetterChests/1.9.0.cs")),
-                File.ReadAllText(TestGame.Data("DemoTeam/BetterChests/1.10.0.cs")));
+            var diff = BetterChestsDiff();
             var file = Path.GetTempFileName();
 
             ChangelogWriter.WriteTableChangelog(file, "BetterChests", "1.9.0", "1.10.0", "1.9.0", true, diff, ChangelogWriter.DetailLevel.Detailed);
