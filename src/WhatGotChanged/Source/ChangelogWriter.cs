@@ -145,8 +145,8 @@ namespace WhatGotChanged.Source
                             sb.AppendLine("- **" + fieldType + "** `" + c.MemberName + "`");
                             break;
                         case ChangeType.Property:
-                            var prodType = c.Kind == ChangeKind.Added ? "new property" : "removed property";
-                            sb.AppendLine("- **" + prodType + "** `" + c.MemberName + "`");
+                            var propType = c.Kind == ChangeKind.Added ? "new property" : "removed property";
+                            sb.AppendLine("- **" + propType + "** `" + c.MemberName + "`");
                             break;
                     }
                 }
