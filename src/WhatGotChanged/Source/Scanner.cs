@@ -111,7 +111,7 @@ namespace WhatGotChanged.Source
                 // the two is missing.
                 if (oldSource == null && newSource == null)
                 {
-                    log.LogInfo(string.Format("    Decompiled source not available for either version, skipping"));
+                    log.LogInfo("    Decompiled source not available for either version, skipping");
                     continue;
                 }
                 if (oldSource == null)
